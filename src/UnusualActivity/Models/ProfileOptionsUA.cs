@@ -1,0 +1,8 @@
+namespace UAClient.Models
+{
+    public enum ProfielStateEnum
+    {
+        StartTracking,
+        IsModified
+    }
+}

@@ -1,0 +1,9 @@
+namespace UAClient.Pages
+{
+    public enum WorkspaceEditType
+    {
+        Insert,
+        Update,
+        SaveAs
+    }
+}

@@ -1,0 +1,77 @@
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using UAClient.Pages;
+
+namespace UAClient.Models;
+
+public class ProfileState
+{
+    #region Constructors
+    public ProfileState()
+    {
+
+    }
+
+    #endregion
+
+    #region Static Methods
+
+    /// <summary>
+    /// Gets the current state of many things, left-top-height-width, options
+    /// </summary>
+    /// <returns></returns>
+    public static string GetState()
+    {
+        string json = string.Empty;
+        try
+        {
+            ProfileState p = new ProfileState();
+            foreach (Window w in Application.Current.Windows)
+            {
+
+                if (w is MainPage)
+                {
+                    p.Top = w.Top;
+                    p.Height = w.Height;
+                    p.Width = w.Width;
+                    p.Left = w.Left;
+                }
+                else if (w is Scanner)
+                {
+                    var scanner = ((Scanner)w).scannerControl.ScannerInfo;
+
+                    if (scanner != null)
+                    {
+                        scanner.Top = w.Top;
+                        scanner.Height = w.Height;
+                        scanner.Width = w.Width;
+                        scanner.Left = w.Left;
+                        scanner.TopRowHeight = ((Scanner)w).scannerControl.topgridHolder.Height.Value;
+                        scanner.BottomRowHeight = ((Scanner)w).scannerControl.bottomGridHolder.Height.Value;
+                        p.Scanners.Add(scanner);
+                    }
+                }
+            }
+
+            json = Newtonsoft.Json.JsonConvert.SerializeObject(p);
+            return json;
+        }
+        catch (Exception ex)
+        {
+            throw;
+        }
+    }
+    #endregion
+
+    public double Left { get; set; }
+    public double Top { get; set; }
+    public Double Height { get; set; }
+    public Double Width { get; set; }
+    public Boolean isModified { get; set; }
+
+    public List<ScannerInfo> Scanners = new List<ScannerInfo>();
+
+
+}

@@ -1,0 +1,188 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using UAClient.Common;
+
+namespace UAClient.Models
+{
+    public class ScannerInfo
+    {
+        #region Properties
+        public ScannerOptions Options { get; set; }
+        public string Id = String.Empty;
+        [Newtonsoft.Json.JsonIgnore]
+        public ObservableCollection<DataPoint> LeaderBoard = new ObservableCollection<DataPoint>();
+        [Newtonsoft.Json.JsonIgnore]
+        public ObservableCollection<DataPoint> History = new ObservableCollection<DataPoint>();
+
+        public double Left { get; set; }
+
+        public double Top { get; set; }
+
+        public Double Height { get; set; }
+
+        public Double Width { get; set; }
+
+        public Double TopRowHeight { get; set; }
+
+        public Double BottomRowHeight { get; set; }
+        public double MinPercentileValue { get; set; }
+
+        #endregion
+
+        #region Constructors
+        public ScannerInfo(StrikeInstrumentSubCategory SubCategory)
+        {
+            this.Id = Guid.NewGuid().ToString();
+            this.Options = new ScannerOptions(SubCategory);
+        }
+
+        public ScannerInfo()
+        {
+        }
+
+        #endregion
+
+        #region Methods
+        internal void AddData(UAStrikeInfo data)
+        {
+            if (data != null)
+            {
+                #region Get Symbols directly from memory
+                var fixedFloatData = GlobalManager.Symbols.Where(x => x.Code == data.Code).FirstOrDefault();// Fetch Data
+                #endregion
+                if (fixedFloatData == null) return;
+                if (!Options.IsValid(data, fixedFloatData)) return;
+
+                #region Adjust DateTime
+                if (Options.SubCategory.CatID == 5)
+                {
+                    data.StrikeDate = DateTime.SpecifyKind(data.StrikeDate, DateTimeKind.Utc).ToLocalTime();
+                }
+                else
+                {
+                    if (data.StrikeDate.Kind == DateTimeKind.Utc)
+                    {
+                        data.StrikeDate = data.StrikeDate.ToLocalTime();
+                    }
+                    else if (data.StrikeDate.Kind != DateTimeKind.Local)
+                    {
+                        data.StrikeDate = TimeZoneInfo.ConvertTimeToUtc(data.StrikeDate, TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time")).ToLocalTime();
+                    }
+                }
+                #endregion
+
+                #region Construct Datapoint
+                var dataPoint = new DataPoint(data);
+                dataPoint.SP = data.SP;
+                #endregion
+
+                try
+                {
+                    //LeaderBoard Code
+                    #region Leaderboard logic
+                    var level = Options.PercentileLevels.Where(l => l.Ticked && l.Percentile <= dataPoint.SP).FirstOrDefault();
+                    UI.Invoke(() =>
+                    {
+                        var pareto = this.LeaderBoard.Where(x => x.Code == data.Code).FirstOrDefault();
+                        if (pareto == null)
+                        {
+                            dataPoint._float = fixedFloatData?.Float ?? 0;
+                            dataPoint._marketCapitalization = fixedFloatData?.MarketCapitalization ?? 0;
+                            dataPoint._percentInstitutions = fixedFloatData?.PercentInstitutions ?? 0;
+                            dataPoint._country = fixedFloatData?.Country ?? "";
+                            var historicalPoint = this.History.Where(x => x.Code == data.Code).FirstOrDefault();
+
+                            if (historicalPoint != null)
+                            {
+                                dataPoint.AlertCount = historicalPoint.AlertCount;
+                            }
+
+                            this.LeaderBoard.Add(dataPoint);
+                            pareto = dataPoint;
+                        }
+                        else
+                        {
+                            pareto.Score = data.Score;
+                            pareto.StrikeDate = data.StrikeDate;
+                            pareto.Change = data.Change;
+                            pareto.Price = data.Price;
+                            pareto.Volume = data.Volume;
+                            pareto.SP = dataPoint.SP;
+                        }
+
+                        if (pareto.Sound && level == null)
+                        {
+                            pareto.Sound = false;
+                        }
+                        if (!pareto.Sound && this.Options.Sound != "no" && level != null)
+                        {
+                            GlobalManager.AudioEngine.PlaySound(GlobalManager.Sounds[this.Options.Sound]);
+                            pareto.Sound = true;
+                        }
+
+                        //History
+                        #region History logic
+                        if (level != null)
+                        {
+                            var point = History.Where(x => x.Code == data.Code).FirstOrDefault();
+                            if (point != null)
+                            {
+                                point.Score = data.Score;
+                                point.SP = data.SP;
+                                point.StrikeDate = data.StrikeDate;
+                                point.Change = data.Change;
+                                point.Price = data.Price;
+                                point.Volume = data.Volume;
+                                point.AddAlertTimestamp(data.StrikeDate);
+                                point.UaxPeak = Math.Max(point.UaxPeak, point.AlertCount);
+                            }
+                            else
+                            {
+                                var newPoint = new DataPoint(data);
+                                newPoint.SP = dataPoint.SP;
+                                newPoint._float = fixedFloatData?.Float ?? 0;
+                                newPoint._marketCapitalization = fixedFloatData?.MarketCapitalization ?? 0;
+                                newPoint._percentInstitutions = fixedFloatData?.PercentInstitutions ?? 0;
+                                newPoint._country = fixedFloatData?.Country ?? "";
+
+                                newPoint.AddAlertTimestamp(data.StrikeDate);
+                                newPoint.UaxPeak = 1;
+                                this.History.Add(newPoint);
+                                point = newPoint;
+                            }
+                        }
+                        #endregion 
+
+                        //This code updates the strike count on the lead board only
+                        var pointForAC = this.History.Where(x => x.Code == data.Code).FirstOrDefault();
+
+                        if (pointForAC != null)
+                        {
+                             pareto.AlertCount = pointForAC.AlertCount;
+                        }
+                    });
+                    #endregion
+
+                    //Send Info to Chart if available
+                    if (GlobalManager.ChartModels.TryGetValue(data.Code, out ChartViewModel chart))
+                    {
+                        chart.AddNewPoint(new DataPoint(data));
+                    }
+
+                    if (GlobalManager.HistoryGridVM.TryGetValue(data.Code, out HistoryGridVM vm))
+                    {
+                        vm.AddNewPoint(new DataPoint(data));
+                    }
+                }
+                catch (Exception ex)
+                {
+
+                }
+            }
+        }
+        #endregion
+    }
+
+
+}
