@@ -1,5 +1,4 @@
 using DevExpress.Xpf.Grid;
-using DevExpress.Xpf.Grid.Native;
 using System;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
@@ -8,9 +7,7 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
-using UAClient.API;
 using UAClient.Models;
-using UAClient.Utils;
 
 namespace UAClient.Pages
 {

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace UAClient
+{
+    public partial class App : Application
+    {
+    }
+}
