@@ -189,7 +189,7 @@ namespace UAServer
         {
             lock (gate)
             {
-                if (account.Workspaces.Any(w => w.IsDefault))
+                if (account.Workspaces.Any())
                 {
                     return false;
                 }
