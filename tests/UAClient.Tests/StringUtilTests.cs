@@ -1,4 +1,6 @@
 using System;
+using System.Security.Cryptography;
+using System.Text;
 using TS.Common;
 using Xunit;
 
@@ -15,6 +17,19 @@ namespace UAClient.Tests
 
             Assert.ThrowsAny<Exception>(() => StringUtil.Decrypt("trader@example.com"));
             Assert.ThrowsAny<Exception>(() => StringUtil.Decrypt("abcdefghijklmnopqrstuvwxyz0123456789ABCDEFGH"));
+        }
+
+        [Fact]
+        public void Decrypt_StillReadsALoginThatEarlierBuildsKeptUnderTheirFixedKey()
+        {
+            byte[] plain = Encoding.UTF8.GetBytes("trader@example.com");
+            byte[] data = new byte[12 + 16 + plain.Length];
+            using (var aes = new AesGcm(SHA256.HashData(Encoding.UTF8.GetBytes("UAClient.TS.Common.StringUtil")), 16))
+            {
+                aes.Encrypt(data.AsSpan(0, 12), plain, data.AsSpan(28), data.AsSpan(12, 16));
+            }
+
+            Assert.Equal("trader@example.com", StringUtil.Decrypt(Convert.ToBase64String(data)));
         }
     }
 }

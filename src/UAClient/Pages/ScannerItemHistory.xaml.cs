@@ -51,8 +51,11 @@ namespace UAClient.Pages
             if (!GlobalManager.ChartModels.ContainsKey(Code))
             {
                 model = new ChartViewModel(Code);
-                await getData();
-                GlobalManager.ChartModels.Add(Code, model);
+                //a failed load is not kept; a window that loaded the same code meanwhile is shared
+                if (await getData() && !GlobalManager.ChartModels.TryAdd(Code, model))
+                {
+                    model = GlobalManager.ChartModels[Code];
+                }
             }
             else
             {
@@ -75,6 +78,7 @@ namespace UAClient.Pages
 
             tvChart.CoreWebView2.WebMessageReceived += UpdateAddressBar;
             model.NewDataPoint += Model_NewDataPoint;
+            Closed += (s, e) => model.NewDataPoint -= Model_NewDataPoint;
 
 
         }
@@ -139,6 +143,7 @@ namespace UAClient.Pages
             catch (Exception ex)
             {
                 DevExpress.Xpf.Core.DXMessageBox.Show(ex.Message);
+                return false;
             }
             return true;
         }

@@ -118,6 +118,9 @@ namespace UAClient.Pages
             }
             catch (Exception ex)
             {
+                DXMessageBox.Show("There was a problem logging in. Please try again or contact support.");
+                btnLogin.Content = "Login";
+                btnLogin.IsEnabled = true;
                 Globals.LogError(ex, $"username:{username}");
             }
         }

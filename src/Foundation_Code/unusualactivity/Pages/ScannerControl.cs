@@ -106,6 +106,7 @@ namespace UAClient.Pages
         internal void removeScanner()
         {
             GlobalManager.Scanners.Remove(ScannerInfo.Id);
+            UpdateListInterval.Stop();
         }
 
         private async void Init()
@@ -122,6 +123,7 @@ namespace UAClient.Pages
             UpdateFormatConditions();
 
             UpdateListInterval.Interval = TimeSpan.FromMilliseconds(2000);
+            UpdateListInterval.Tick -= UpdateListInterval_Tick;
             UpdateListInterval.Tick += UpdateListInterval_Tick;
             UpdateListInterval.Start();
         }
@@ -331,11 +333,12 @@ namespace UAClient.Pages
 
         private void PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
         {
-            if (decimal.TryParse(e.Text, out _))
+            TextBox textBox = (TextBox)sender;
+            string text = textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, e.Text);
+            if (!decimal.TryParse(text, out _))
             {
                 e.Handled = true;
             }
-            e.Handled = false;
         }
 
         private void UpdateListInterval_Tick(object? sender, EventArgs e)
@@ -576,7 +579,7 @@ namespace UAClient.Pages
                 SolidColorBrush mySolidColorBrush = new SolidColorBrush(color);
                 textBoxBorder.Background = mySolidColorBrush;
                 textBoxBorder.Foreground = mySolidColorBrush;
-                textBoxBorder.Text = "#" + ColorTranslator.ToHtml(dialog.Color);
+                textBoxBorder.Text = ColorTranslator.ToHtml(dialog.Color);
             }
         }
     }

@@ -219,11 +219,11 @@ namespace UAClient.Pages
                     {
                         defaultProfile = Profiles.FirstOrDefault();
                     }
-                    if (defaultProfile != null)
-                    {
-                        Globals.CurrentProfile = defaultProfile;
-                        LoadProfileSettings(defaultProfile);
-                    }
+                }
+                if (defaultProfile != null)
+                {
+                    Globals.CurrentProfile = defaultProfile;
+                    LoadProfileSettings(defaultProfile);
                 }
 
                 RefreshProfiles();
@@ -538,7 +538,7 @@ namespace UAClient.Pages
             {
                 try
                 {
-                    var result = DXMessageBox.Show("Do you want to save workspace '" + Globals.CurrentProfile.Name + "'?", "Warning", MessageBoxButton.YesNoCancel);
+                    var result = DXMessageBox.Show("Do you want to save workspace '" + Globals.CurrentProfile?.Name + "'?", "Warning", MessageBoxButton.YesNoCancel);
                     if (result == MessageBoxResult.Cancel)
                     {
                         return false;
@@ -549,7 +549,7 @@ namespace UAClient.Pages
                         {
                             var op = new ApiOperations();
                             Globals.CurrentProfile.Settings = ProfileState.GetState();
-                            Task.Run(() => op.SaveWorpspace(Globals.CurrentProfile).ConfigureAwait(false)).GetAwaiter().GetResult();
+                            Task.Run(() => op.SaveWorpspace(Globals.CurrentProfile)).GetAwaiter().GetResult();
                             return true;
                         }
                     }

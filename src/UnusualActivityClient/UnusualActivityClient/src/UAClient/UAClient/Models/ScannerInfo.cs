@@ -55,7 +55,8 @@ namespace UAClient.Models
                 if (!Options.IsValid(data, fixedFloatData)) return;
 
                 #region Adjust DateTime
-                if (Options.SubCategory.CatID == 5)
+                //every scanner gets the same strike: a date already made local stays as it is
+                if (Options.SubCategory.CatID == 5 && data.StrikeDate.Kind != DateTimeKind.Local)
                 {
                     data.StrikeDate = DateTime.SpecifyKind(data.StrikeDate, DateTimeKind.Utc).ToLocalTime();
                 }
