@@ -10,7 +10,7 @@ namespace UAClient
         public static HttpClient client = new HttpClient();
         public static User LoggedInUser { get; set; }
         public static StrikeProfilesUA CurrentProfile { get; set; }
-        public static ProfielStateEnum ProfileTracking { get; set; }
+        public static ProfileStateEnum ProfileTracking { get; set; }
         public static Logger Logger = LogManager.GetLogger("UAClient");
 
         public static void LogError(Exception ex, string message)

@@ -237,7 +237,7 @@ namespace UAClient.Models
         }
 
         // Method to save workspace
-        public async Task<bool> SaveWorpspace(StrikeProfilesUA newProfile)
+        public async Task<bool> SaveWorkspace(StrikeProfilesUA newProfile)
         {
             var endpoint = $"{this.baseUrl}/ralvoria/ua/SaveWorkspace";
             var content = new StringContent(JsonConvert.SerializeObject(newProfile), System.Text.Encoding.UTF8, "application/json");

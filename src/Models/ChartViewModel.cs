@@ -59,9 +59,9 @@ namespace UAClient.Models
         public double value2 { get; set; }
         public double change { get; set; }
 
-        public ChartDataPoint(long argument, double value, double change, double value2)
+        public ChartDataPoint(long time, double value, double change, double value2)
         {
-            time = argument;
+            this.time = time;
             this.value = value;
             this.value2 = value2;
             this.change = change;

@@ -49,10 +49,10 @@ namespace UAClient.Models
             if (data != null)
             {
                 #region Get Symbols directly from memory
-                var fixedFloatData = GlobalManager.Symbols.Where(x => x.Code == data.Code).FirstOrDefault();// Fetch Data
+                var symbol = GlobalManager.Symbols.Where(x => x.Code == data.Code).FirstOrDefault();// Fetch Data
                 #endregion
-                if (fixedFloatData == null) return;
-                if (!Options.IsValid(data, fixedFloatData)) return;
+                if (symbol == null) return;
+                if (!Options.IsValid(data, symbol)) return;
 
                 #region Adjust DateTime
                 //every scanner gets the same strike: a date already made local stays as it is
@@ -85,13 +85,13 @@ namespace UAClient.Models
                     var level = Options.PercentileLevels.Where(l => l.Ticked && l.Percentile <= dataPoint.SP).FirstOrDefault();
                     UI.Invoke(() =>
                     {
-                        var pareto = this.LeaderBoard.Where(x => x.Code == data.Code).FirstOrDefault();
-                        if (pareto == null)
+                        var leaderBoardPoint = this.LeaderBoard.Where(x => x.Code == data.Code).FirstOrDefault();
+                        if (leaderBoardPoint == null)
                         {
-                            dataPoint._float = fixedFloatData?.Float ?? 0;
-                            dataPoint._marketCapitalization = fixedFloatData?.MarketCapitalization ?? 0;
-                            dataPoint._percentInstitutions = fixedFloatData?.PercentInstitutions ?? 0;
-                            dataPoint._country = fixedFloatData?.Country ?? "";
+                            dataPoint._float = symbol?.Float ?? 0;
+                            dataPoint._marketCapitalization = symbol?.MarketCapitalization ?? 0;
+                            dataPoint._percentInstitutions = symbol?.PercentInstitutions ?? 0;
+                            dataPoint._country = symbol?.Country ?? "";
                             var historicalPoint = this.History.Where(x => x.Code == data.Code).FirstOrDefault();
 
                             if (historicalPoint != null)
@@ -100,26 +100,26 @@ namespace UAClient.Models
                             }
 
                             this.LeaderBoard.Add(dataPoint);
-                            pareto = dataPoint;
+                            leaderBoardPoint = dataPoint;
                         }
                         else
                         {
-                            pareto.Score = data.Score;
-                            pareto.StrikeDate = data.StrikeDate;
-                            pareto.Change = data.Change;
-                            pareto.Price = data.Price;
-                            pareto.Volume = data.Volume;
-                            pareto.SP = dataPoint.SP;
+                            leaderBoardPoint.Score = data.Score;
+                            leaderBoardPoint.StrikeDate = data.StrikeDate;
+                            leaderBoardPoint.Change = data.Change;
+                            leaderBoardPoint.Price = data.Price;
+                            leaderBoardPoint.Volume = data.Volume;
+                            leaderBoardPoint.SP = dataPoint.SP;
                         }
 
-                        if (pareto.Sound && level == null)
+                        if (leaderBoardPoint.Sound && level == null)
                         {
-                            pareto.Sound = false;
+                            leaderBoardPoint.Sound = false;
                         }
-                        if (!pareto.Sound && this.Options.Sound != "no" && level != null)
+                        if (!leaderBoardPoint.Sound && this.Options.Sound != "no" && level != null)
                         {
                             GlobalManager.AudioEngine.PlaySound(GlobalManager.Sounds[this.Options.Sound]);
-                            pareto.Sound = true;
+                            leaderBoardPoint.Sound = true;
                         }
 
                         //History
@@ -142,10 +142,10 @@ namespace UAClient.Models
                             {
                                 var newPoint = new DataPoint(data);
                                 newPoint.SP = dataPoint.SP;
-                                newPoint._float = fixedFloatData?.Float ?? 0;
-                                newPoint._marketCapitalization = fixedFloatData?.MarketCapitalization ?? 0;
-                                newPoint._percentInstitutions = fixedFloatData?.PercentInstitutions ?? 0;
-                                newPoint._country = fixedFloatData?.Country ?? "";
+                                newPoint._float = symbol?.Float ?? 0;
+                                newPoint._marketCapitalization = symbol?.MarketCapitalization ?? 0;
+                                newPoint._percentInstitutions = symbol?.PercentInstitutions ?? 0;
+                                newPoint._country = symbol?.Country ?? "";
 
                                 newPoint.AddAlertTimestamp(data.StrikeDate);
                                 newPoint.UaxPeak = 1;
@@ -160,7 +160,7 @@ namespace UAClient.Models
 
                         if (pointForAC != null)
                         {
-                             pareto.AlertCount = pointForAC.AlertCount;
+                             leaderBoardPoint.AlertCount = pointForAC.AlertCount;
                         }
                     });
                     #endregion

@@ -29,7 +29,7 @@ namespace UAClient.Pages
                 if (editType == WorkspaceEditType.Update)
                 {
                     profile.Name = tbxName.Text;
-                    await op.SaveWorpspace(profile);
+                    await op.SaveWorkspace(profile);
                 }
                 else
                 {

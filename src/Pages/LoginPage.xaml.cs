@@ -125,7 +125,7 @@ namespace UAClient.Pages
             }
         }
 
-        private async void Hyperlink_Click(object sender, RoutedEventArgs e)
+        private async void ForgotPassword_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -149,7 +149,7 @@ namespace UAClient.Pages
             }
         }
 
-        private void Hyperlink_Click_1(object sender, RoutedEventArgs e)
+        private void BackToLogin_Click(object sender, RoutedEventArgs e)
         {
             tbxCode.Text = string.Empty;
             pbxChangePassword.Password = string.Empty;

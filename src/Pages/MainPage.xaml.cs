@@ -112,8 +112,8 @@ namespace UAClient.Pages
                 Globals.LogError(ex, "");
             }
 
-            var _signalRManager = new SignalRManager(Settings.Default.ApiBaseUrl);
-            _signalRManager.StatusChanged += (connected, status) =>
+            var signalRManager = new SignalRManager(Settings.Default.ApiBaseUrl);
+            signalRManager.StatusChanged += (connected, status) =>
             {
                 Dispatcher.Invoke(() =>
                 {
@@ -130,7 +130,7 @@ namespace UAClient.Pages
                     }
                 });
             };
-            _signalRManager.On<string>("sendStrikesUA", x =>
+            signalRManager.On<string>("sendStrikesUA", x =>
             {
                 var data = JsonConvert.DeserializeObject<List<UAStrikeInfo>>(x);
                 if (data != null)
@@ -145,7 +145,7 @@ namespace UAClient.Pages
             var totalSw = System.Diagnostics.Stopwatch.StartNew();
 
             // Start SignalR connection immediately — runs in parallel with API calls
-            var signalRTask = _signalRManager.StartAsync();
+            var signalRTask = signalRManager.StartAsync();
 
             if (_dataPreloaded)
             {
@@ -194,8 +194,8 @@ namespace UAClient.Pages
                 {
                     string localAppFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "unusualactivity");
                     string cachePath = Path.Combine(localAppFolder, "state.txt");
-                    string algoJson = JsonConvert.SerializeObject(GlobalManager.Symbols);
-                    string encrypted = StringUtil.Encrypt(algoJson);
+                    string symbolsJson = JsonConvert.SerializeObject(GlobalManager.Symbols);
+                    string encrypted = StringUtil.Encrypt(symbolsJson);
                     using (var sw2 = new StreamWriter(cachePath, false))
                         sw2.WriteLine(encrypted);
                 }
@@ -260,17 +260,17 @@ namespace UAClient.Pages
         {
             if (msg == WM_EXITSIZEMOVE)
             {
-                Globals.ProfileTracking = ProfielStateEnum.IsModified;
+                Globals.ProfileTracking = ProfileStateEnum.IsModified;
             }
             return IntPtr.Zero;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void SubCategory_Click(object sender, RoutedEventArgs e)
         {
             if (e.OriginalSource is Button button)
             {
                 var subCategory = button.DataContext as StrikeInstrumentSubCategory;
-                Globals.ProfileTracking = ProfielStateEnum.IsModified;
+                Globals.ProfileTracking = ProfileStateEnum.IsModified;
                 Scanner newScanner = new Scanner(subCategory, null)
                 {
                     Owner = this,
@@ -404,7 +404,7 @@ namespace UAClient.Pages
                             }
                             s.Show();
                         }
-                        Globals.ProfileTracking = ProfielStateEnum.StartTracking;
+                        Globals.ProfileTracking = ProfileStateEnum.StartTracking;
                     }
                 }
             }
@@ -430,7 +430,7 @@ namespace UAClient.Pages
             }
         }
 
-        private void MenuItem_Click(object sender, RoutedEventArgs e)
+        private void WorkspaceMenuItem_Click(object sender, RoutedEventArgs e)
         {
             if (e.OriginalSource is MenuItem menuItem)
             {
@@ -534,7 +534,7 @@ namespace UAClient.Pages
 
         private bool AllowProfileClose()
         {
-            if (Globals.ProfileTracking == ProfielStateEnum.IsModified)
+            if (Globals.ProfileTracking == ProfileStateEnum.IsModified)
             {
                 try
                 {
@@ -549,7 +549,7 @@ namespace UAClient.Pages
                         {
                             var op = new ApiOperations();
                             Globals.CurrentProfile.Settings = ProfileState.GetState();
-                            Task.Run(() => op.SaveWorpspace(Globals.CurrentProfile)).GetAwaiter().GetResult();
+                            Task.Run(() => op.SaveWorkspace(Globals.CurrentProfile)).GetAwaiter().GetResult();
                             return true;
                         }
                     }
@@ -570,10 +570,10 @@ namespace UAClient.Pages
             {
                 if (Globals.CurrentProfile != null)
                 {
-                    Globals.ProfileTracking = ProfielStateEnum.StartTracking;
+                    Globals.ProfileTracking = ProfileStateEnum.StartTracking;
                     var op = new ApiOperations();
                     Globals.CurrentProfile.Settings = ProfileState.GetState();
-                    await op.SaveWorpspace(Globals.CurrentProfile);
+                    await op.SaveWorkspace(Globals.CurrentProfile);
                 }
             }
             catch (Exception ex)

@@ -48,7 +48,7 @@ namespace UAClient.Pages
         private Random Random = new Random();
         private int Count = 10;
 
-        public FormatCondition RowHightlight;
+        public FormatCondition RowHighlight;
 
         public ScannerControl()
         {
@@ -152,7 +152,7 @@ namespace UAClient.Pages
                     Background = (SolidColorBrush)new BrushConverter().ConvertFrom(p.Color),
                     Foreground = (SolidColorBrush)new BrushConverter().ConvertFrom("#ffffff")
                 };
-                FormatCondition RowHightlight = new FormatCondition()
+                FormatCondition RowHighlight = new FormatCondition()
                 {
                     FieldName = "SP",
                     ApplyToRow = true,
@@ -165,7 +165,7 @@ namespace UAClient.Pages
                     Background = (SolidColorBrush)new BrushConverter().ConvertFrom(p.Color),
                     Foreground = (SolidColorBrush)new BrushConverter().ConvertFrom("#ffffff")
                 };
-                FormatCondition RowHightlight2 = new FormatCondition()
+                FormatCondition RowHighlight2 = new FormatCondition()
                 {
                     FieldName = "SP",
                     ApplyToRow = true,
@@ -176,17 +176,17 @@ namespace UAClient.Pages
 
                 if (previousLevel == null)
                 {
-                    RowHightlight.Expression = CriteriaOperator.Parse("[SP] >= ?", p.Percentile).ToString();
-                    RowHightlight2.Expression = RowHightlight.Expression;
+                    RowHighlight.Expression = CriteriaOperator.Parse("[SP] >= ?", p.Percentile).ToString();
+                    RowHighlight2.Expression = RowHighlight.Expression;
                 }
                 else
                 {
-                    RowHightlight.Expression = CriteriaOperator.Parse("[SP] >= ? AND [SP] < ?", p.Percentile, previousLevel.Percentile).ToString();
-                    RowHightlight2.Expression = RowHightlight.Expression;
+                    RowHighlight.Expression = CriteriaOperator.Parse("[SP] >= ? AND [SP] < ?", p.Percentile, previousLevel.Percentile).ToString();
+                    RowHighlight2.Expression = RowHighlight.Expression;
                 }
 
-                view1.FormatConditions.Add(RowHightlight);
-                view2.FormatConditions.Add(RowHightlight2);
+                view1.FormatConditions.Add(RowHighlight);
+                view2.FormatConditions.Add(RowHighlight2);
                 previousLevel = p;
             }
 
@@ -355,16 +355,16 @@ namespace UAClient.Pages
             DateTime dt = DateTime.Now;
             var date = dt.AddMinutes(-ScannerInfo.Options.HInterval);
             //Remove strike from HISTORY centre if older then the h interval in filters 
-            var ItemsToRemove = new List<DataPoint>();
+            var itemsToRemove = new List<DataPoint>();
             foreach (var item in ScannerInfo.History)
             {
                 item.PruneOldAlerts(ScannerInfo.Options.HotInterval);
                 if (item.StrikeDate < date)
                 {  
-                    ItemsToRemove.Add(item); 
+                    itemsToRemove.Add(item); 
                 }
             } 
-            foreach( var item in ItemsToRemove)
+            foreach( var item in itemsToRemove)
             {
                 ScannerInfo.History.Remove(item);
             }
@@ -461,7 +461,7 @@ namespace UAClient.Pages
                 return;
             }
 
-            Globals.ProfileTracking = ProfielStateEnum.IsModified;
+            Globals.ProfileTracking = ProfileStateEnum.IsModified;
             if (string.IsNullOrEmpty(MinPrice.Text))
             {
                 ScannerInfo.Options.MinPrice = 0;
@@ -518,10 +518,10 @@ namespace UAClient.Pages
             //check items that need to be removed from Leader Boards - can't compare with clone objects
             foreach (DataPoint strike in ScannerInfo.LeaderBoard.Where(dp =>
             {
-                UASymbols cr = GlobalManager.Symbols.Where(x => x.Code == dp.Code).FirstOrDefault();
-                if (cr == null)
+                UASymbols symbol = GlobalManager.Symbols.Where(x => x.Code == dp.Code).FirstOrDefault();
+                if (symbol == null)
                     return true;
-                var v = new UAStrikeInfo()
+                var strikeInfo = new UAStrikeInfo()
                 {
                     Code = dp.Code,
                     Score = dp.Score,
@@ -532,7 +532,7 @@ namespace UAClient.Pages
                     SP = dp.SP,
                     StrikeDate = dp.StrikeDate,
                 };
-                return !ScannerInfo.Options.IsValid(v, cr);
+                return !ScannerInfo.Options.IsValid(strikeInfo, symbol);
             }).ToList())
             {
                 ScannerInfo.LeaderBoard.Remove(strike);

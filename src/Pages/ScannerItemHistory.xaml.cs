@@ -34,14 +34,14 @@ namespace UAClient.Pages
             }
         }
 
-        private async void UpdateAddressBar(object? sender, CoreWebView2WebMessageReceivedEventArgs args)
+        private async void CoreWebView2_WebMessageReceived(object? sender, CoreWebView2WebMessageReceivedEventArgs args)
         {
-            String sbo = "addChangeSeries:false";
+            String changeSeriesOption = "addChangeSeries:false";
             if (Options.SubCategory.CatID == 3)
             {
-                sbo = "addChangeSeries:true";
+                changeSeriesOption = "addChangeSeries:true";
             }
-            await tvChart.CoreWebView2.ExecuteScriptAsync("window.postMessage({" + sbo + ", type:'full',points:" + Newtonsoft.Json.JsonConvert.SerializeObject(model.DataPoints.OrderBy(x => x.time).ToList()) + "});");
+            await tvChart.CoreWebView2.ExecuteScriptAsync("window.postMessage({" + changeSeriesOption + ", type:'full',points:" + Newtonsoft.Json.JsonConvert.SerializeObject(model.DataPoints.OrderBy(x => x.time).ToList()) + "});");
         }
 
 
@@ -76,7 +76,7 @@ namespace UAClient.Pages
                 MessageBox.Show(ex.Source);
             }
 
-            tvChart.CoreWebView2.WebMessageReceived += UpdateAddressBar;
+            tvChart.CoreWebView2.WebMessageReceived += CoreWebView2_WebMessageReceived;
             model.NewDataPoint += Model_NewDataPoint;
             Closed += (s, e) => model.NewDataPoint -= Model_NewDataPoint;
 

@@ -54,28 +54,28 @@ namespace UAClient.Pages
                 return;
             }
 
-            StrikePercentileLevel prvObj = null;
+            StrikePercentileLevel previousLevel = null;
 
-            foreach (var sp in options.PercentileLevels.Where(p => p.Ticked))
+            foreach (var level in options.PercentileLevels.Where(p => p.Ticked))
             {
                 Format newFormat = new Format();
                 newFormat.FontWeight = FontWeights.Bold;
-                newFormat.Background = (Brush)new BrushConverter().ConvertFrom(sp.Color);
+                newFormat.Background = (Brush)new BrushConverter().ConvertFrom(level.Color);
                 newFormat.Foreground = (Brush)new BrushConverter().ConvertFrom("#ffffff");
 
                 var newCondition = new FormatCondition() { FieldName = "SP", ApplyToRow = true, Format = newFormat };
-                if (prvObj == null)
+                if (previousLevel == null)
                 {
-                    newCondition.Expression = CriteriaOperator.Parse("[SP] >= ?", sp.Percentile).ToString();
+                    newCondition.Expression = CriteriaOperator.Parse("[SP] >= ?", level.Percentile).ToString();
                 }
                 else
                 {
-                    newCondition.Expression = CriteriaOperator.Parse("[SP] >= ? AND [SP] < ?", sp.Percentile, prvObj.Percentile).ToString();
+                    newCondition.Expression = CriteriaOperator.Parse("[SP] >= ? AND [SP] < ?", level.Percentile, previousLevel.Percentile).ToString();
                 }
 
                 view1.FormatConditions.Add(newCondition);
 
-                prvObj = sp;
+                previousLevel = level;
             }
         }
 

@@ -133,7 +133,7 @@ namespace UAClient.Pages
 
             if(msg == WM_EXITSIZEMOVE)
             {
-                Globals.ProfileTracking = ProfielStateEnum.IsModified;
+                Globals.ProfileTracking = ProfileStateEnum.IsModified;
             }
 
             return IntPtr.Zero;

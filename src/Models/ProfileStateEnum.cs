@@ -1,6 +1,6 @@
 namespace UAClient.Models
 {
-    public enum ProfielStateEnum
+    public enum ProfileStateEnum
     {
         StartTracking,
         IsModified
