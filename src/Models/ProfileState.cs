@@ -24,7 +24,6 @@ public class ProfileState
     /// <returns></returns>
     public static string GetState()
     {
-        string json = string.Empty;
         try
         {
             ProfileState p = new ProfileState();
@@ -38,9 +37,9 @@ public class ProfileState
                     p.Width = w.Width;
                     p.Left = w.Left;
                 }
-                else if (w is Scanner)
+                else if (w is Scanner scannerWindow)
                 {
-                    var scanner = ((Scanner)w).scannerControl.ScannerInfo;
+                    var scanner = scannerWindow.scannerControl.ScannerInfo;
 
                     if (scanner != null)
                     {
@@ -48,15 +47,14 @@ public class ProfileState
                         scanner.Height = w.Height;
                         scanner.Width = w.Width;
                         scanner.Left = w.Left;
-                        scanner.TopRowHeight = ((Scanner)w).scannerControl.topgridHolder.Height.Value;
-                        scanner.BottomRowHeight = ((Scanner)w).scannerControl.bottomGridHolder.Height.Value;
+                        scanner.TopRowHeight = scannerWindow.scannerControl.topgridHolder.Height.Value;
+                        scanner.BottomRowHeight = scannerWindow.scannerControl.bottomGridHolder.Height.Value;
                         p.Scanners.Add(scanner);
                     }
                 }
             }
 
-            json = Newtonsoft.Json.JsonConvert.SerializeObject(p);
-            return json;
+            return Newtonsoft.Json.JsonConvert.SerializeObject(p);
         }
         catch (Exception ex)
         {

@@ -19,9 +19,8 @@ namespace UAClient.Pages
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is double)
+            if (value is double doubleValue)
             {
-                double doubleValue = (double)value;
                 return doubleValue >= 0 ? GreenBrush : RedBrush;
             }
             return GreenBrush;

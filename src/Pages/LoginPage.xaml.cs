@@ -49,8 +49,7 @@ namespace UAClient.Pages
             {
                 if (string.IsNullOrEmpty(Properties.Settings.Default.DeviceID))
                 {
-                    var deviceIDNew = System.Guid.NewGuid().ToString();
-                    Properties.Settings.Default.DeviceID = deviceIDNew;
+                    Properties.Settings.Default.DeviceID = System.Guid.NewGuid().ToString();
                 }
 
                 ApiOperations ops = new ApiOperations();

@@ -44,9 +44,7 @@ namespace UAClient.Pages
             UI.Initialize(Dispatcher);
 
             InitializeComponent();
-            var assm = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-
-            var ver = assm;
+            var ver = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
             Title = Title + " " + ver;
         }
@@ -398,7 +396,7 @@ namespace UAClient.Pages
                                 if (scanner.TopRowHeight > 5)
                                 {
                                     GridLengthConverter gridLengthConverter = new GridLengthConverter();
-                                    s.scannerControl.topgridHolder.Height = (GridLength)gridLengthConverter.ConvertFromString(scanner.TopRowHeight.ToString()); ;
+                                    s.scannerControl.topgridHolder.Height = (GridLength)gridLengthConverter.ConvertFromString(scanner.TopRowHeight.ToString());
                                     s.scannerControl.bottomGridHolder.Height = (GridLength)gridLengthConverter.ConvertFromString("*");
                                 }
                             }

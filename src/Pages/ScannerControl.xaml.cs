@@ -352,8 +352,7 @@ namespace UAClient.Pages
                 ScannerInfo.LeaderBoard.Remove(lbItem); 
             }
 
-            DateTime dt = DateTime.Now;
-            var date = dt.AddMinutes(-ScannerInfo.Options.HInterval);
+            var date = DateTime.Now.AddMinutes(-ScannerInfo.Options.HInterval);
             //Remove strike from HISTORY centre if older then the h interval in filters 
             var itemsToRemove = new List<DataPoint>();
             foreach (var item in ScannerInfo.History)

@@ -104,8 +104,6 @@ namespace UAClient.Pages
                 _hwndSrc = PresentationSource.FromDependencyObject(this) as HwndSource;
                 _hwndSrcHook = new HwndSourceHook(FilterMessage);
                 _hwndSrc.AddHook(_hwndSrcHook);
-                const int WS_SYSMENU = 0x00080000;
-                const int GWL_STYLE = -16;
                 IntPtr wnd = new System.Windows.Interop.WindowInteropHelper(this).Handle;
                 int style = GetWindowLong(wnd, GWL_STYLE);
                 SetWindowLong(wnd, GWL_STYLE, style & ~WS_SYSMENU);
